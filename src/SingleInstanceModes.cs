@@ -1,0 +1,5 @@
+public enum SingleInstanceModes
+{
+    NotInited = 0,
+    ForEveryUser = 1,
+}
