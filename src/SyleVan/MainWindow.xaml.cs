@@ -220,7 +220,7 @@ namespace SyleVan
 
             Sentry.SentrySdk.ConfigureScope(scope =>
             {
-                scope.User = new Sentry.User
+                scope.User = new Sentry.SentryUser
                 {
                     Username = nickName?.ToString() ?? ""
                 };
@@ -433,7 +433,7 @@ namespace SyleVan
                                         string userName = Registry.GetValue(Config.LORROREN_REGISTRY_KEY, "nick", "").ToString();
                                         userName = new string(userName.Where(c => !char.IsWhiteSpace(c) && c != '"').ToArray());
                                         string exePath = $@"{GamePath}\gta_sa.exe";
-                                        string arguments = $"-c -h 203.0.113.22 -p {Config.SERVER_PORT} -n {userName} -ariesamp";
+                                        string arguments = $"-c -h {Config.SERVER_DNS_ADDRESS} -p {Config.SERVER_PORT} -n {userName} -ariesamp";
                                         ProcessStartInfo psi = new ProcessStartInfo
                                         {
                                             FileName = exePath,
@@ -701,7 +701,7 @@ namespace SyleVan
 
             Sentry.SentrySdk.ConfigureScope(scope =>
             {
-                scope.User = new Sentry.User
+                scope.User = new Sentry.SentryUser
                 {
                     Username = this.nick.Text
                 };
@@ -725,7 +725,7 @@ namespace SyleVan
 
                 Sentry.SentrySdk.ConfigureScope(scope =>
                 {
-                    scope.User = new Sentry.User
+                    scope.User = new Sentry.SentryUser
                     {
                         Username = this.nick.Text
                     };

@@ -1,0 +1,7 @@
+namespace SyleVan
+{
+    /*
+     * Ответ мониторинга сервера
+     */
+    public record Server(bool online, int numplayers);
+}
