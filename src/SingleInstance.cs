@@ -24,14 +24,7 @@ public static class SingleInstance
         // Первая копия: по сигналу показываем главное окно
         ThreadPool.RegisterWaitForSingleObject(eventWaitHandle, (state, timedOut) =>
         {
-            Application.Current.Dispatcher.BeginInvoke(() =>
-            {
-                Window? window = Application.Current.MainWindow;
-                if (window == null) return;
-                window.Show();
-                if (window.WindowState == WindowState.Minimized) window.WindowState = WindowState.Normal;
-                window.Activate();
-            });
+            Application.Current.Dispatcher.BeginInvoke(SyleVan.App.ShowMainWindow);
         }, null, Timeout.Infinite, false);
     }
 }

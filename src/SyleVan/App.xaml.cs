@@ -37,11 +37,7 @@ namespace SyleVan
             nIcon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(Environment.ProcessPath!);
             nIcon.Text = "SyleVan Лаунчер";
             nIcon.Visible = true;
-            nIcon.Click += (sender, args) =>
-            {
-                Current.MainWindow?.Show();
-                Current.MainWindow?.Activate();
-            };
+            nIcon.Click += (sender, args) => ShowMainWindow();
 
             base.OnStartup(e);
         }
@@ -55,6 +51,16 @@ namespace SyleVan
                 Current.MainWindow = mainWindow;
             }
             return mainWindow;
+        }
+
+        // Показать окно лаунчера из трея или по сигналу второй копии
+        public static void ShowMainWindow()
+        {
+            Window? window = Current.MainWindow;
+            if (window == null) return;
+            window.Show();
+            if (window.WindowState == WindowState.Minimized) window.WindowState = WindowState.Normal;
+            window.Activate();
         }
 
         public static void Minimize()
