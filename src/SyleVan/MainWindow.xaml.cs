@@ -142,6 +142,7 @@ namespace SyleVan
                 {
                     this._downloadProgress = value;
                     OnPropertyChanged();
+                    DownloadProgressArc = value;
                 }
             }
         }
@@ -259,9 +260,9 @@ namespace SyleVan
 
         private async void updateOnline1(object sender, EventArgs ea)
         {
-            updateOnline();
+            updateOnline(false);
         }
-        private async void updateOnline()
+        private async void updateOnline(bool exitOnError = true)
         {
             using (HttpClient client = new())
             {
@@ -290,6 +291,8 @@ namespace SyleVan
                 catch (HttpRequestException hre)
                 {
                     Crashes.TrackError(hre);
+                    // Сбой опроса онлайна по таймеру не закрывает лаунчер
+                    if (!exitOnError) return;
                     Dialog.Show("Ошибка", "Ошибка при выполнении HTTP запроса:\n" + hre.Message);
                     Environment.Exit(0);
                     return;
@@ -297,6 +300,8 @@ namespace SyleVan
                 catch (System.Text.Json.JsonException je)
                 {
                     Crashes.TrackError(je);
+                    // Сбой опроса онлайна по таймеру не закрывает лаунчер
+                    if (!exitOnError) return;
                     Dialog.Show("Ошибка", "Ошибка при получении JSON ответа в HTTP запросе:\n" + je.Message);
                     Environment.Exit(0);
                     return;
@@ -333,7 +338,7 @@ namespace SyleVan
                         content += lines[j].ToString();
                     }
                     string imageSource = "";
-                    string imageResult = posts[i].Attachment.Instance.ToString();
+                    string imageResult = posts[i].Attachment?.Instance.ToString() ?? "";
                     if (!imageResult.Contains("photo"))
                     {
                         if (imageResult.Contains("@"))
@@ -534,7 +539,7 @@ namespace SyleVan
         }
         private async void downloadGameFile(string path)
         {
-            WebClient webClient = new();
+            using WebClient webClient = new();
 
             AlphaFS.Directory.CreateDirectory(Config.DOWNLOADS_PATH);
             if (!new AlphaFS.DirectoryInfo(GamePath + "\\" + path).Exists)
@@ -578,7 +583,7 @@ namespace SyleVan
         {
             double bytesIn = double.Parse(e.BytesReceived.ToString());
             double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
-            double percentage = bytesIn / totalBytes * 100;
+            double percentage = totalBytes > 0 ? bytesIn / totalBytes * 100 : 0;
 
             long speed = (long)(Convert.ToDouble(e.BytesReceived) / this.sw.Elapsed.TotalSeconds);
 
@@ -594,7 +599,7 @@ namespace SyleVan
                 IsDownloading = false;
                 return;
             }
-            this.sw.Stop();
+            this.sw.Reset();
             if (this.lastDownloaded != this.downloadList.Count - 1)
             {
                 if (this.downloadList.Count > 0)
@@ -847,7 +852,7 @@ namespace SyleVan
         }
         private void playOnPhone_Click(object sender, RoutedEventArgs e)
         {
-            ProcessStartInfo psi = new ProcessStartInfo(string.IsNullOrWhiteSpace(nick.Text) ? Config.api.urlSite + $"?from=launcher&installId={App.installId}" : Config.api.urlSite + $"?nickname={this.nick.Text}&from=launcher&installId={App.installId}")
+            ProcessStartInfo psi = new ProcessStartInfo(string.IsNullOrWhiteSpace(nick.Text) ? Config.api.urlSite + $"?from=launcher&installId={App.installId}" : Config.api.urlSite + $"?nickname={Uri.EscapeDataString(this.nick.Text)}&from=launcher&installId={App.installId}")
             {
                 UseShellExecute = true
             };
@@ -855,7 +860,7 @@ namespace SyleVan
         }
         private void site_Click(object sender, RoutedEventArgs e)
         {
-            ProcessStartInfo psi = new ProcessStartInfo(string.IsNullOrWhiteSpace(nick.Text) ? Config.api.urlSite + $"?from=launcher&installId={App.installId}" : Config.api.urlSite + $"?nickname={this.nick.Text}&from=launcher&installId={App.installId}")
+            ProcessStartInfo psi = new ProcessStartInfo(string.IsNullOrWhiteSpace(nick.Text) ? Config.api.urlSite + $"?from=launcher&installId={App.installId}" : Config.api.urlSite + $"?nickname={Uri.EscapeDataString(this.nick.Text)}&from=launcher&installId={App.installId}")
             {
                 UseShellExecute = true
             };
@@ -871,7 +876,7 @@ namespace SyleVan
         }
         private void donate_Click(object sender, RoutedEventArgs e)
         {
-            ProcessStartInfo psi = new ProcessStartInfo(string.IsNullOrWhiteSpace(nick.Text) ? Config.api.urlDonate + $"?from=launcher&installId={App.installId}" : Config.api.urlDonate + $"?nickname={this.nick.Text}&from=launcher&installId={App.installId}")
+            ProcessStartInfo psi = new ProcessStartInfo(string.IsNullOrWhiteSpace(nick.Text) ? Config.api.urlDonate + $"?from=launcher&installId={App.installId}" : Config.api.urlDonate + $"?nickname={Uri.EscapeDataString(this.nick.Text)}&from=launcher&installId={App.installId}")
             {
                 UseShellExecute = true
             };

@@ -154,19 +154,12 @@ namespace SyleVan
                         // Получаем данные о последней версии лаунчера из API
                         Version newVer = Version.Parse(api.version);
 
-                        string curVerStr = $"{curVer.Major}{curVer.Minor}{curVer.Build}{curVer.Revision}";
-                        string newVerStr = $"{newVer.Major}{newVer.Minor}{newVer.Build}{newVer.Revision}";
-
-                        // Конвертируем данные для последующего сравнения
-                        int curVerInt = int.Parse(curVerStr);
-                        int newVerInt = int.Parse(newVerStr);
-
                         // Если новая версия лаунчера больше текущей значит зашли в обновление лаунчера
-                        if (newVerInt > curVerInt)
+                        if (newVer > curVer)
                         {
                             // Аналитическое событие = Обновление лаунчера
                             Analytics.TrackEvent("CheckUpdates() - Need self-update",
-                                new Dictionary<string, string> { { "newVer", newVerInt.ToString() }, { "curVer", curVerInt.ToString() } }
+                                new Dictionary<string, string> { { "newVer", newVer.ToString() }, { "curVer", curVer.ToString() } }
                             );
 
                             // Показываем надпись об обновлении лаунчера
@@ -194,6 +187,7 @@ namespace SyleVan
                                 Crashes.TrackError(ex);
 
                                 Dialog.Show("Ошибка скачивания", ex.Message, false);
+                                Environment.Exit(0);
                             }
 
                             return;
@@ -206,6 +200,7 @@ namespace SyleVan
                     {
                         Analytics.TrackEvent("CheckUpdates() - Invalid api.json response");
                         Dialog.Show("Ошибка", "Ошибка получения данных (api.json) для лаунчера из CDN", false);
+                        Environment.Exit(0);
                     }
                 }
                 catch (HttpRequestException ex)
@@ -253,7 +248,26 @@ namespace SyleVan
 
             Task task = new(() =>
             {
-                startUnZip(DOWNLOADS_PATH + "\\update.zip", APP_PATH);
+                try
+                {
+                    startUnZip(DOWNLOADS_PATH + "\\update.zip", APP_PATH);
+                }
+                catch (Exception ex)
+                {
+                    Crashes.TrackError(ex);
+
+                    // Возвращаем прежний файл лаунчера, если новый не распаковался
+                    if (!File.Exists(APP_PATH + "\\SyleVan.exe") && File.Exists(APP_PATH + "\\SyleVan.exe.delete"))
+                    {
+                        File.Move(APP_PATH + "\\SyleVan.exe.delete", APP_PATH + "\\SyleVan.exe");
+                    }
+
+                    Dispatcher.Invoke(delegate
+                    {
+                        Dialog.Show("Ошибка обновления", ex.Message, false);
+                        Environment.Exit(0);
+                    });
+                }
             });
             task.Start();
         }
@@ -265,7 +279,7 @@ namespace SyleVan
         {
             double bytesIn = double.Parse(e.BytesReceived.ToString());
             double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
-            double percentage = bytesIn / totalBytes * 360;
+            double percentage = totalBytes > 0 ? bytesIn / totalBytes * 360 : 0;
             progress.EndAngle = int.Parse(Math.Truncate(percentage).ToString());
         }
 
@@ -338,7 +352,7 @@ namespace SyleVan
             // Продолжаем рисовать сплеш
             progress.EndAngle += 8;
 
-            if (progress.EndAngle >= 360 || isDataLoaded)
+            if (isDataLoaded)
             {
                 // Аналитика загрузки
                 Analytics.TrackEvent("SplashScreen().END");
