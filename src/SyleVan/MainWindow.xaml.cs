@@ -239,7 +239,7 @@ namespace SyleVan
 
             onlineTimer = new System.Windows.Threading.DispatcherTimer();
             onlineTimer.Interval = TimeSpan.FromSeconds(5);
-            onlineTimer.Tick += new EventHandler(updateOnline1);
+            onlineTimer.Tick += new EventHandler(onlineTimer_Tick);
             onlineTimer.Start();
 
             loadNews(6);
@@ -258,7 +258,7 @@ namespace SyleVan
             ini.Write("password", this.password.Text, "login");
         }
 
-        private async void updateOnline1(object sender, EventArgs ea)
+        private async void onlineTimer_Tick(object sender, EventArgs ea)
         {
             updateOnline(false);
         }
