@@ -544,12 +544,12 @@ namespace SyleVan
             AlphaFS.Directory.CreateDirectory(Config.DOWNLOADS_PATH);
             if (!new AlphaFS.DirectoryInfo(GamePath + "\\" + path).Exists)
             {
-                string p3 = @Path.GetDirectoryName(GamePath + "\\" + path);
-                if (AlphaFS.File.Exists(p3))
+                string fileDirectory = Path.GetDirectoryName(GamePath + "\\" + path);
+                if (AlphaFS.File.Exists(fileDirectory))
                 {
-                    AlphaFS.File.Delete(p3);
+                    AlphaFS.File.Delete(fileDirectory);
                 }
-                AlphaFS.Directory.CreateDirectory(p3);
+                AlphaFS.Directory.CreateDirectory(fileDirectory);
             }
 
             webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(downloadGame_DownloadProgressChanged);
