@@ -331,11 +331,11 @@ namespace SyleVan
                 if (posts[i].IsPinned != true)
                 {
                     string[] lines = posts[i].Text.Split('\n');
-                    string title = lines[0].ToString();
+                    string title = lines[0];
                     string content = "";
                     for (int j = 2; j < lines.Length; j++)
                     {
-                        content += lines[j].ToString();
+                        content += lines[j];
                     }
                     string imageSource = "";
                     string imageResult = posts[i].Attachment?.Instance.ToString() ?? "";
@@ -389,7 +389,6 @@ namespace SyleVan
                 AlphaFS.Directory.CreateDirectory(GamePath);
                 return;
             }
-            var GameIni = new IniFile(this.GamePath + "\\settings.ini");
 
             downloadList.Clear();
             lastDownloaded = -1;
@@ -466,7 +465,7 @@ namespace SyleVan
                             }
                             if (!IsInsideGamePath(file[i].path))
                             {
-                                DownloadProgress = Convert.ToInt32(Math.Ceiling(((double)++i / (double)file.Count) * 100.0));
+                                DownloadProgress = Convert.ToInt32(Math.Ceiling(((double)++i / file.Count) * 100.0));
                                 continue;
                             }
 
@@ -476,7 +475,7 @@ namespace SyleVan
                             DownloadSize = file[i].path;
                             if (AlphaFS.File.Exists(path) && (sum == "" || await Utils.Utils.CheckMD5(sum, path)))
                             {
-                                DownloadProgress = Convert.ToInt32(Math.Ceiling(((double)++i / (double)file.Count) * 100.0));
+                                DownloadProgress = Convert.ToInt32(Math.Ceiling(((double)++i / file.Count) * 100.0));
                                 continue;
                             }
 
@@ -494,7 +493,7 @@ namespace SyleVan
 
                             downloadList.Add(file[i].path);
                             isUpdate = true;
-                            DownloadProgress = Convert.ToInt32(Math.Ceiling(((double)++i / (double)file.Count) * 100.0));
+                            DownloadProgress = Convert.ToInt32(Math.Ceiling(((double)++i / file.Count) * 100.0));
                         }
                     }
                     else

@@ -315,7 +315,7 @@ namespace SyleVan
                 switch (e.EventType)
                 {
                     case ZipProgressEventType.Extracting_BeforeExtractEntry:
-                        progress.EndAngle = (int)Math.Ceiling((double)e.EntriesExtracted / (double)e.EntriesTotal * 360);
+                        progress.EndAngle = (int)Math.Ceiling((double)e.EntriesExtracted / e.EntriesTotal * 360);
                         break;
                     case ZipProgressEventType.Extracting_AfterExtractAll:
                         Analytics.TrackEvent("CheckUpdates().startUnZip().END");

@@ -39,7 +39,7 @@ namespace SyleVan.Utils
             }
             catch (FileNotFoundException ex)
             {
-                Dialog.Show("Ошибка", ex.Message.ToString(), false);
+                Dialog.Show("Ошибка", ex.Message, false);
                 return false;
             }
         }
