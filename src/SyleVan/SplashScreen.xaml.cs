@@ -139,11 +139,11 @@ namespace SyleVan
                 try
                 {
                     Analytics.TrackEvent("CheckUpdates() > GET api.json");
-                    var line = await client.GetFromJsonAsync(API_LINK + "api.json", typeof(API));
+                    var response = await client.GetFromJsonAsync(API_LINK + "api.json", typeof(API));
                     Analytics.TrackEvent("CheckUpdates() < api.json");
 
                     // Если мы получили ответ с API лаунчера то двигаемся дальше
-                    if (line is API _api)
+                    if (response is API _api)
                     {
                         // Сохраняем ответ
                         api = _api;
@@ -167,19 +167,19 @@ namespace SyleVan
                             // Останавливаем на сплеше анимацию прогрессбара
                             _progressTimer.Stop();
 
-                            WebClient _webClient = new WebClient();
+                            WebClient webClient = new WebClient();
                             Directory.CreateDirectory(DOWNLOADS_PATH);
 
                             // Событие - Прогресс скачвания файла
-                            _webClient.DownloadProgressChanged += update_DownloadProgressChanged;
+                            webClient.DownloadProgressChanged += update_DownloadProgressChanged;
 
                             // Событие - Обработка события завершения скачивания файла
-                            _webClient.DownloadFileCompleted += update_DownloadFileCompleted;
+                            webClient.DownloadFileCompleted += update_DownloadFileCompleted;
 
                             try
                             {
                                 Analytics.TrackEvent("CheckUpdates().SelfUpdate > GET update.zip");
-                                await _webClient.DownloadFileTaskAsync(new Uri($"{API_LINK}/update.zip"), DOWNLOADS_PATH + "\\update.zip");
+                                await webClient.DownloadFileTaskAsync(new Uri($"{API_LINK}/update.zip"), DOWNLOADS_PATH + "\\update.zip");
                             }
                             catch (WebException ex)
                             {
